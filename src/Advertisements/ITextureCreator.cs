@@ -1,0 +1,5 @@
+namespace UnityEngine.Advertisements {
+	internal interface ITextureCreator {
+		TextureWrapper Create(byte[] bytes);
+	}
+}

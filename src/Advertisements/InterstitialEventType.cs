@@ -1,0 +1,6 @@
+namespace UnityEngine.Advertisements {
+	internal enum InterstitialEventType {
+		Displayed,
+		Clicked
+	}
+}

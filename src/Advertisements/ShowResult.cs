@@ -1,0 +1,7 @@
+namespace UnityEngine.Advertisements {
+	public enum ShowResult {
+		Failed,
+		Closed,
+		Clicked
+	}
+}

@@ -1,0 +1,6 @@
+namespace UnityEngine.Cloud {
+    internal enum FormFactor {
+        Phone,
+        Tablet
+    }
+}
