@@ -39,7 +39,7 @@ namespace UnityEngine.Advertisements {
 					// Images of 8 pixels or less on a side are rejected; a failed LoadImage is
 					// rejected here as well.
 					if (texture.width > 8 && texture.height > 8) {
-						m_Log.LogDebug(String.Format("Created texture with height {0} and width {1}", texture.width, texture.height));
+						m_Log.LogDebug(String.Format("Created texture with height {0} and width {1}", texture.height, texture.width));
 						result.texture = texture;
 						result.valid = true;
 					} else {

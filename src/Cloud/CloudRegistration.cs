@@ -8,8 +8,8 @@ namespace UnityEngine.Cloud {
     internal static class CloudRegistration {
         private static CloudRegistrationImpl s_Implementation;
 
-        internal static string s_StartUrl = "https://events.cloud-service.example";
-        internal static string s_AppUrl = "https://ads.cloud-service.example";
+        internal static string s_StartUrl = Environment.GetEnvironmentVariable("CLOUD_START_URL") ?? "https://events.cloud-service.example";
+        internal static string s_AppUrl = Environment.GetEnvironmentVariable("CLOUD_APP_URL") ?? "https://ads.cloud-service.example";
 
         private static CloudRegistrationImpl instance {
             get {
