@@ -96,4 +96,29 @@ namespace Advertisements.Tests {
 		public void LogDebug(string logMessage) {}
 		public void LogWarning(string message) { warnings.Add(message); }
 	}
+
+	internal class FakeRestProvider : IRestProvider, IRest {
+		public readonly List<RestParams> requests = new List<RestParams>();
+
+		public IRest Provide() { return this; }
+		public void Execute(RestParams restParams) { requests.Add(restParams); }
+
+		public void Reply(int statusCode, string body) {
+			requests[requests.Count - 1].resultCallback(new RestResponse { statusCode = statusCode, body = body == null ? null : JSON.From(body) });
+		}
+	}
+
+	internal class FakeRegistration : ICloudRegistration {
+		public string sourceId;
+
+		public string appId { get { return "app"; } }
+		public string appSignature { get { return "sig"; } }
+		public void GetSourceId(Action<string> resultCallback) { resultCallback(sourceId); }
+	}
+
+	internal class FakeSystemInfo : ISystemInfoProvider {
+		public Dictionary<string, string> info = new Dictionary<string, string> { { "device_unique_id", "d" } };
+
+		public Dictionary<string, string> Provide() { return info; }
+	}
 }
