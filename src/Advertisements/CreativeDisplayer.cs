@@ -137,9 +137,8 @@ namespace UnityEngine.Advertisements {
 				Finish(ShowResult.Closed);
 			}));
 
-			// Time.time stops at timeScale 0 while realtimeSinceStartup does not, so progress can
-			// jump when compared against this value.
-			m_StartTime = Time.time;
+			// Real time, as the draw loop reads it: game time stops while the game is paused.
+			m_StartTime = Time.realtimeSinceStartup;
 			
 			CoroutineManager.StartCoroutine(DrawLoop());
 		}
