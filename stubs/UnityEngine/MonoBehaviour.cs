@@ -5,13 +5,13 @@ namespace UnityEngine {
 	using System.Collections.Generic;
 
 	public enum HideFlags {
-		None = 0,
-		HideAndDontSave = 61
+		None,
+		HideAndDontSave
 	}
 
 	public enum KeyCode {
-		None = 0,
-		Escape = 27
+		None,
+		Escape
 	}
 
 	public class Object {
@@ -22,10 +22,7 @@ namespace UnityEngine {
 
 	public class GameObject : Object {
 		public GameObject(string name) {
-			this.name = name;
 		}
-
-		public string name { get; private set; }
 
 		public T AddComponent<T>() where T : MonoBehaviour, new() {
 			return new T();
