@@ -90,11 +90,10 @@ namespace Advertisements.Tests {
 
 	internal class FakeLog : ILog {
 		public readonly List<string> errors = new List<string>();
-		public readonly List<string> warnings = new List<string>();
 
 		public void LogError(string message) { errors.Add(message); }
 		public void LogDebug(string logMessage) {}
-		public void LogWarning(string message) { warnings.Add(message); }
+		public void LogWarning(string message) {}
 	}
 
 	internal class FakeRestProvider : IRestProvider, IRest {
