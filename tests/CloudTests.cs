@@ -17,7 +17,7 @@ namespace Advertisements.Tests {
 			Assert.Equal("x&y", json.ToString("a"));
 			Assert.Equal(3, json.ToInt("n"));
 			Assert.Equal(0.5f, json.ToFloat("f"));
-			Assert.Equal(true, json["t"]);
+			Assert.Equal(true, json.fields["t"]);
 			Assert.True(json.ContainsKey("z"));
 			Assert.Equal("v", json.ToJSON("o").fields["k"]);
 			var list = json.ToArray<JSON>("l");

@@ -24,7 +24,6 @@ namespace UnityEngine.Cloud {
         public Dictionary<string, object> fields { get; private set; }
 
         public object this[string key] {
-            get { return fields[key]; }
             set { fields[key] = value; }
         }
 
