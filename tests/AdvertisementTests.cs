@@ -23,7 +23,7 @@ namespace Advertisements.Tests {
 		}
 
 		/// <summary>
-		/// Steps while a finished ad fades out, so that its draw loop takes no later input.
+		/// Steps while a finished ad fades out, until its draw loop ends.
 		/// </summary>
 		public static void Fade() {
 			StepUntil(() => false, 0.4);
@@ -68,7 +68,7 @@ namespace Advertisements.Tests {
 		public static string[] CachedUrls() {
 			var folder = Path.Combine(Application.temporaryCachePath, CacheFileStore.kCacheFolder);
 			return Directory.GetFiles(folder).Select(file =>
-				Encoding.UTF8.GetString(Convert.FromBase64String(Path.GetFileNameWithoutExtension(file)))).ToArray();
+				Encoding.UTF8.GetString(Convert.FromBase64String(Path.GetFileNameWithoutExtension(file).Replace('_', '/')))).ToArray();
 		}
 
 		public void Dispose() {

@@ -62,6 +62,10 @@ namespace Advertisements.Tests {
 			Assert.True(store.HasItem("http://h/a.png"));
 			store.DeleteItem("http://h/a.png");
 			Assert.False(store.HasItem("http://h/a.png"));
+
+			// Its Base64 holds a '/'.
+			store.PutItem("http://h/???.png", new byte[] { 3 });
+			Assert.Equal(new byte[] { 3 }, store.GetItem("http://h/???.png"));
 		}
 	}
 }

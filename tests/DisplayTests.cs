@@ -29,6 +29,10 @@ namespace Advertisements.Tests {
 			}
 			Display();
 			Assert.Equal(new[] { ShowResult.Failed, ShowResult.Failed }, m_Results);
+
+			// No creative matches the current form factor and orientation.
+			new CreativeDisplayer(null, m_Store, new TextureCreator(new FakeLog()), m_Results.Add, new FakeLog());
+			Assert.Equal(ShowResult.Failed, m_Results[2]);
 		}
 
 		[Fact]
@@ -43,6 +47,8 @@ namespace Advertisements.Tests {
 			// The frame (100x60) is scaled by 8: the 16x16 close image spans 896 to 1024 across and 488 to 616 up.
 			Input.PressMouseButton(new Vector3(1000, 600, 0));
 			Frames.StepUntil(() => m_Results.Count > 0);
+			// Back during the fade-out finishes nothing again.
+			Input.PressKey(KeyCode.Escape);
 			Frames.Fade();
 			Assert.Equal(new[] { ShowResult.Closed }, m_Results);
 		}

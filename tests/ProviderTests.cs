@@ -72,6 +72,8 @@ namespace Advertisements.Tests {
 			Assert.Equal(1, provider.availableCount);
 			Complete(Result("good", null, true));
 			Assert.Equal(new[] { 1, 2, 1, 1 }, m_Attempts);
+			Complete(Result("again", null, false));
+			Assert.Equal(3, provider.availableCount);
 
 			Assert.Equal("good", provider.Provide().id);
 			Assert.Contains(m_Log.errors, error => error.Contains("refused"));

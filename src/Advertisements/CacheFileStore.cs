@@ -105,10 +105,10 @@ namespace UnityEngine.Advertisements {
 
 		private static string GetHash (string key) {
 			// Base64 of the whole URL keeps the name unique, and the URL's extension is kept, e.g.
-			// "a.png" becomes "YS5wbmc=.png". Base64 can contain '/', which the path then reads as
-			// a folder.
+			// "a.png" becomes "YS5wbmc=.png". Base64's '/' is written as '_', which Base64 never
+			// uses, so the name stays unique and in the cache folder.
 			string extension = Path.GetExtension(key);
-			return Convert.ToBase64String(Encoding.UTF8.GetBytes(key)) + extension;
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(key)).Replace('/', '_') + extension;
 		}
 	}
 }

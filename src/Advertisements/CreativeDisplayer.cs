@@ -76,8 +76,14 @@ namespace UnityEngine.Advertisements {
 
 			m_Log = log;
 
+			if (creative == null) {
+				m_Finished = true;
+				m_Log.LogError("No creative matches the current form factor and orientation");
+				resultCallback(ShowResult.Failed);
+				return;
+			}
+
 			try {
-				// A null creative throws NullReferenceException here, which neither catch handles.
 				m_Textures.Add(CreativeDescription.ImageType.Base, textureCreator.Create(fileStore.GetItem(creative.baseImage.url)));
 				m_Textures.Add(CreativeDescription.ImageType.Frame, textureCreator.Create(fileStore.GetItem(creative.frameImage.url)));
 				m_Textures.Add(CreativeDescription.ImageType.Close, textureCreator.Create(fileStore.GetItem(creative.closeImage.url)));
@@ -144,6 +150,9 @@ namespace UnityEngine.Advertisements {
 		}
 
 		private void Finish(ShowResult showResult) {
+			foreach (var texture in m_Textures.Values) {
+				Object.Destroy(texture.texture);
+			}
 			m_Textures.Clear ();
 			m_Widgets.Clear ();
 			m_Finished = true;
@@ -176,6 +185,7 @@ namespace UnityEngine.Advertisements {
 					// which lets the overlay fade out.
 					progress = 1 - progress;
 					if (Math.Abs(progress) < 0.001f) {
+						Object.Destroy(blacktexture);
 						yield break;
 					}
 				}
@@ -194,8 +204,8 @@ namespace UnityEngine.Advertisements {
 					}
 				}
 
-				// Back button
-				if (GetBackButtonEvent()) {
+				// Back button, until the ad has finished
+				if (!m_Finished && GetBackButtonEvent()) {
 					Finish(ShowResult.Closed);
 				}
 

@@ -109,13 +109,9 @@ namespace UnityEngine.Advertisements {
                         m_Available.Enqueue(result);
                         m_FailureCount = 0;
                     }
-                    else if (result.canRetry) {
-                        m_FailureCount++;
-                    }
-
-                    // Non-retryable or over-limit results are queued so Provide can log their
+                    // Non-retryable or over-limit failures are queued so Provide can log their
                     // messages, and the failure count resets.
-                    if (!result.canRetry || m_FailureCount > retryLimit) {
+                    else if (!result.canRetry || ++m_FailureCount > retryLimit) {
                         m_Available.Enqueue(result);
                         m_FailureCount = 0;
                     }

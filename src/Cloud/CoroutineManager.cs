@@ -18,7 +18,7 @@ namespace UnityEngine.Cloud {
                 // across scene loads.
                 gameObject.hideFlags = HideFlags.HideAndDontSave;
                 s_GameObject = gameObject;
-                s_CoroutineHost = s_GameObject.AddComponent<MonoBehaviour>();
+                s_CoroutineHost = s_GameObject.AddComponent<CoroutineHost>();
                 Object.DontDestroyOnLoad(s_GameObject);
                 return s_CoroutineHost;
             }
@@ -26,6 +26,10 @@ namespace UnityEngine.Cloud {
 
         internal static Coroutine StartCoroutine(IEnumerator enumerator) {
             return coroutineHost.StartCoroutine(enumerator);
+        }
+
+        // The engine adds only classes derived from MonoBehaviour, not the base type itself.
+        private class CoroutineHost : MonoBehaviour {
         }
     }
 }

@@ -59,7 +59,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Texture2D {
+	public class Texture2D : Object {
 		public Texture2D(int width, int height) {
 			this.width = width;
 			this.height = height;

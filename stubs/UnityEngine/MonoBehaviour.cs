@@ -18,14 +18,19 @@ namespace UnityEngine {
 		public HideFlags hideFlags { get; set; }
 
 		public static void DontDestroyOnLoad(Object target) {}
+
+		public static void Destroy(Object obj) {}
 	}
 
 	public class GameObject : Object {
 		public GameObject(string name) {
 		}
 
+		/// <summary>
+		/// Like the engine, refuses the base MonoBehaviour type itself and returns null.
+		/// </summary>
 		public T AddComponent<T>() where T : MonoBehaviour, new() {
-			return new T();
+			return typeof(T) == typeof(MonoBehaviour) ? null : new T();
 		}
 	}
 
