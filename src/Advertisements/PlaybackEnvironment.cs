@@ -62,21 +62,21 @@ namespace UnityEngine.Advertisements {
         /// </summary>
         private static void GetGameViewDimensions(out int height, out int width) {
             try {
-                Type T = Type.GetType("UnityEditor.GameView,UnityEditor");
-                Type T2 = Type.GetType("UnityEditor.GameViewSize,UnityEditor");
-                MethodInfo GetMainGameView = T.GetMethod("GetMainGameView",
+                Type gameViewType = Type.GetType("UnityEditor.GameView,UnityEditor");
+                Type gameViewSizeType = Type.GetType("UnityEditor.GameViewSize,UnityEditor");
+                MethodInfo getMainGameView = gameViewType.GetMethod("GetMainGameView",
                                                          BindingFlags.NonPublic | BindingFlags.Static);
-                PropertyInfo CurrentGameViewSize = T.GetProperty("currentGameViewSize",
+                PropertyInfo currentGameViewSize = gameViewType.GetProperty("currentGameViewSize",
                                                                  BindingFlags.NonPublic | BindingFlags.Instance);
-                PropertyInfo SizeType = T2.GetProperty("sizeType");
+                PropertyInfo sizeType = gameViewSizeType.GetProperty("sizeType");
 
-                object mainGameView = GetMainGameView.Invoke(null, null);
-                object size = CurrentGameViewSize.GetValue(mainGameView, null);
-                string type = SizeType.GetValue(size, null).ToString();
+                object mainGameView = getMainGameView.Invoke(null, null);
+                object size = currentGameViewSize.GetValue(mainGameView, null);
+                string type = sizeType.GetValue(size, null).ToString();
                 if (type.Equals("FixedResolution")) {
-                    PropertyInfo prop = T2.GetProperty("height");
+                    PropertyInfo prop = gameViewSizeType.GetProperty("height");
                     height = (int) prop.GetValue(size, null);
-                    prop = T2.GetProperty("width");
+                    prop = gameViewSizeType.GetProperty("width");
                     width = (int) prop.GetValue(size, null);
                 }
                 else {
