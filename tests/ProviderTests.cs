@@ -22,7 +22,7 @@ namespace Advertisements.Tests {
 			resultCallback(m_Description);
 		}
 
-		void IApiClient.SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId) {}
+		void IApiClient.SendImpression(InterstitialEventType interstitialEvent, string interstitialId) {}
 
 		IFileDownloader IFileDownloaderProvider.Provide() {
 			return new FakeFileDownloader(m_Files);

@@ -42,8 +42,8 @@ namespace UnityEngine.Advertisements {
 							result.canRetry = false;
 						} else if (restResponse.statusCode == 203) {
 							var json = JSON.From(restResponse.body.serialized);
-							var json2 = json.ToArray<JSON>("details")[0];
-							var reason = json2.ToJSON("reason");
+							var detail = json.ToArray<JSON>("details")[0];
+							var reason = detail.ToJSON("reason");
 							m_Log.LogDebug("No Interstitials are available, full body: " + restResponse.body.serialized);
 		                	result.AddMessage("No Interstitials are available: " + reason.fields["message"], UnityEngine.Cloud.Log.LogLevel.WARN);
 							result.canRetry = false;
@@ -84,7 +84,7 @@ namespace UnityEngine.Advertisements {
 			return restParams;
 		}
 
-		public void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId) {
+		public void SendImpression(InterstitialEventType interstitialEvent, string interstitialId) {
 			m_CloudRegistration.GetSourceId(sourceId => {
 				if (String.IsNullOrEmpty(sourceId)) {
 					return;
@@ -92,7 +92,7 @@ namespace UnityEngine.Advertisements {
 
 				// Any event other than Clicked is reported as an impression.
 				var eventType = interstitialEvent == InterstitialEventType.Clicked ? "click" : "impression";
-				var url = CloudRegistration.s_AppUrl + "/service/interstitials/" + myInterstitialId + "/" + eventType;
+				var url = CloudRegistration.s_AppUrl + "/service/interstitials/" + interstitialId + "/" + eventType;
 				var body = new JSON();
 				body["source_id"] = sourceId;
 				var restParams = TemplateRestParams();

@@ -3,6 +3,6 @@ namespace UnityEngine.Advertisements {
 
 	internal interface IApiClient {
 		void DownloadInterstitialDescription(int attemptCount, Action<InterstitialDescriptionDownloadResult> resultCallback);
-		void SendImpression(InterstitialEventType interstitialEvent, string myInterstitialId);
+		void SendImpression(InterstitialEventType interstitialEvent, string interstitialId);
 	}
 }
