@@ -10,7 +10,7 @@ namespace UnityEngine.Advertisements
 	public static class Advertisement
 	{
 		/// <summary>
-		/// Values set before Initialize() are held in m_preInitializePrefetchCount and handed to
+		/// Values set before Initialize() are held in s_PreInitializePrefetchCount and handed to
 		/// the provider once it exists.
 		/// </summary>
 		static public int prefetchCount
@@ -19,7 +19,7 @@ namespace UnityEngine.Advertisements
 			{
 				if (s_InterstitialProvider == null)
 				{
-					return m_preInitializePrefetchCount;
+					return s_PreInitializePrefetchCount;
 				}
 
 				return s_InterstitialProvider.prefetchCount;
@@ -33,7 +33,7 @@ namespace UnityEngine.Advertisements
 				}
 				else
 				{
-					m_preInitializePrefetchCount = value;
+					s_PreInitializePrefetchCount = value;
 				}
 			}
 		}
@@ -171,20 +171,20 @@ namespace UnityEngine.Advertisements
 			s_InterstitialProvider = new InterstitialProvider(interstitialDownloaderProvider, s_Log);
 
 			// Pushes any prefetch count set before initialization into the new provider.
-			s_InterstitialProvider.prefetchCount = m_preInitializePrefetchCount;
+			s_InterstitialProvider.prefetchCount = s_PreInitializePrefetchCount;
 		}
 
 		private static void PauseGame()
 		{
 			// The current timeScale is saved so ResumeGame() restores the game's own value rather
 			// than 1.
-			m_SavedTimeScale = Time.timeScale;
+			s_SavedTimeScale = Time.timeScale;
 			Time.timeScale = 0.0f;
 		}
 
 		private static void ResumeGame()
 		{
-			Time.timeScale = m_SavedTimeScale;
+			Time.timeScale = s_SavedTimeScale;
 		}
 
 		private static ApiClient s_Client;
@@ -192,7 +192,7 @@ namespace UnityEngine.Advertisements
 		private static IFileStore s_Store;
 		private static InterstitialProvider s_InterstitialProvider;
 		private static ILog s_Log;
-		private static float m_SavedTimeScale;
-		private static int m_preInitializePrefetchCount = 1;
+		private static float s_SavedTimeScale;
+		private static int s_PreInitializePrefetchCount = 1;
 	}
 }
