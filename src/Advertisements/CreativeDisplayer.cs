@@ -330,13 +330,13 @@ namespace UnityEngine.Advertisements {
 			/// <summary>
 			/// Doubles the size about the same center: the origin moves back by half the old size.
 			/// </summary>
-			static private Rect DoubleSize(Rect inrect) {
-				var outrect = inrect;
-				inrect.width *= 2;
-				inrect.height *= 2;
-				inrect.x -= outrect.width/2;
-				inrect.y -= outrect.height/2;
-				return inrect;
+			static private Rect DoubleSize(Rect rect) {
+				var original = rect;
+				rect.width *= 2;
+				rect.height *= 2;
+				rect.x -= original.width/2;
+				rect.y -= original.height/2;
+				return rect;
 			}
 
 			/// <summary>
