@@ -9,34 +9,34 @@ namespace UnityEngine.Advertisements {
 		/// GetMessages throws KeyNotFoundException for them.
 		/// </summary>
 		public InterstitialDescriptionDownloadResult() {
-			m_MessageList.Add(Log.LogLevel.DEBUG, new List<string>());
-			m_MessageList.Add(Log.LogLevel.WARN, new List<string>());
-			m_MessageList.Add(Log.LogLevel.ERROR, new List<string>());
+			m_MessagesByLevel.Add(Log.LogLevel.DEBUG, new List<string>());
+			m_MessagesByLevel.Add(Log.LogLevel.WARN, new List<string>());
+			m_MessagesByLevel.Add(Log.LogLevel.ERROR, new List<string>());
 		}
 
 		public InterstitialDescription interstitialDescription { get; set; }
 		public bool canRetry { get; set; } 
 
-		private Dictionary<Log.LogLevel, List<string>> m_MessageList = new Dictionary<Log.LogLevel, List<string>>();
+		private Dictionary<Log.LogLevel, List<string>> m_MessagesByLevel = new Dictionary<Log.LogLevel, List<string>>();
 
 		/// <summary>
 		/// A message without a level is logged as ERROR.
 		/// </summary>
-		public void AddMessage(string error) {
-			AddMessage(error, Log.LogLevel.ERROR);
+		public void AddMessage(string message) {
+			AddMessage(message, Log.LogLevel.ERROR);
 		}
 
-		public void AddMessage(string error, Log.LogLevel level) {
+		public void AddMessage(string message, Log.LogLevel level) {
 			List<string> messages;
-			if (m_MessageList.TryGetValue(level, out messages)) {
-			    messages.Add(error);
+			if (m_MessagesByLevel.TryGetValue(level, out messages)) {
+			    messages.Add(message);
 			}
 		}
 
 		public string GetMessages(Log.LogLevel level) {
 			var messages = new StringBuilder();
 
-			foreach (var message in m_MessageList[level]) {
+			foreach (var message in m_MessagesByLevel[level]) {
 				messages.AppendLine(message);
 			}
 
