@@ -65,12 +65,12 @@ namespace UnityEngine.Advertisements {
             // The callback fires exactly once, when finishedCount reaches urlCount, whether files
             // came from the cache or the network.
             int finishedCount = 0;
-            foreach (var localUrl in urls) {
+            foreach (var url in urls) {
                 // Cached files count as finished immediately; if every URL is cached the callback
                 // runs inside this loop.
-                if (m_Store.HasItem(localUrl)) {
+                if (m_Store.HasItem(url)) {
                     // Used as method to update last file access.
-                    m_Store.PutItem(localUrl, m_Store.GetItem(localUrl));
+                    m_Store.PutItem(url, m_Store.GetItem(url));
                     finishedCount++;
                     if (finishedCount == urlCount) {
                         resultCallback(result);
@@ -78,7 +78,7 @@ namespace UnityEngine.Advertisements {
                 } else {
                     var downloader = m_FileDownloaderProvider.Provide();
                     m_Downloaders.Add(downloader);
-                    downloader.Start(localUrl, response => {
+                    downloader.Start(url, response => {
                         var body = response == null ? null : response.body;
                         // Ignores late responses once every URL is already accounted for, so the
                         // callback is not invoked twice.
@@ -91,9 +91,9 @@ namespace UnityEngine.Advertisements {
                         if (body == null) {
                             string info = response == null ? "No WWWResponse" : response.error;
                             result.AddMessage("Failed downloading interstitial because we couldn't download: " +
-                                              localUrl + ", Reason: " + info);
+                                              url + ", Reason: " + info);
                         } else {
-                            m_Store.PutItem(localUrl, body);
+                            m_Store.PutItem(url, body);
                         }
 
                         if (finishedCount != urlCount) return;
