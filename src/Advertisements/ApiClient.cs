@@ -74,14 +74,12 @@ namespace UnityEngine.Advertisements {
 		/// override verb and url.
 		/// </summary>
 		RestParams TemplateRestParams() {
-			var restParams = new RestParams {
+			return new RestParams {
 				verb = RestVerb.Post,
 				acceptType = kApiV1MimeType,
 				username = m_CloudRegistration.appId,
 				password = m_CloudRegistration.appSignature
 			};
-
-			return restParams;
 		}
 
 		public void SendImpression(InterstitialEventType interstitialEvent, string interstitialId) {

@@ -81,8 +81,7 @@ namespace UnityEngine.Advertisements {
 		public bool CouldEverBecomeCompatibleWith(PlaybackEnvironment playbackEnvironment) {
 			// Orientation is ignored here because the device can still rotate; only the form
 			// factor must match.
-			var result = (playbackEnvironment.formFactor == formFactor);
-			return result;
+			return playbackEnvironment.formFactor == formFactor;
 		}
 
 		/// <summary>

@@ -276,8 +276,7 @@ namespace UnityEngine.Advertisements {
 				// between screen and GUI coordinates.
 				var scaledOffset = new Vector2(m_ImageDescription.offsetX, -m_ImageDescription.offsetY) * scale;
 				var widgetCenter = screenCenter - new Vector2(width / 2.0f, -height / 2.0f) + scaledOffset;
-				var rect = new Rect(widgetCenter.x, Screen.height - widgetCenter.y, width, height);
-				return rect;
+				return new Rect(widgetCenter.x, Screen.height - widgetCenter.y, width, height);
 			}
 
 			/// <summary>
